@@ -19,7 +19,7 @@ namespace SkyTonight
         private const string WebPrefix = "web/";
 
         /// <summary>Where the runtime profile (cookies, caches) lives.</summary>
-        private static string DataFolder
+        internal static string DataFolder
         {
             get
             {
