@@ -35,7 +35,7 @@ namespace SkyTonight
 
         private static Task<CoreWebView2Environment> environment;
 
-        private static Task<CoreWebView2Environment> Environment2()
+        private static Task<CoreWebView2Environment> GetEnvironment()
         {
             if (environment == null)
             {
@@ -115,7 +115,7 @@ namespace SkyTonight
         public static async Task Open(WebView2 view, string mode, Action<string> onMessage)
         {
             view.DefaultBackgroundColor = System.Drawing.Color.FromArgb(2, 3, 10);
-            CoreWebView2Environment env = await Environment2();
+            CoreWebView2Environment env = await GetEnvironment();
             await view.EnsureCoreWebView2Async(env);
             CoreWebView2 core = view.CoreWebView2;
 
