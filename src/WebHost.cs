@@ -39,9 +39,7 @@ namespace SkyTonight
         {
             if (environment == null)
             {
-                string loaderFolder = Unpack();
-
-                CoreWebView2Environment.SetLoaderDllFolderPath(loaderFolder);
+                CoreWebView2Environment.SetLoaderDllFolderPath(Unpack());
                 environment = CoreWebView2Environment.CreateAsync(null, Path.Combine(DataFolder, "WebView2"), null);
             }
             return environment;
